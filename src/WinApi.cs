@@ -63,7 +63,7 @@ namespace Usb.Events
     
     internal class PlistParser
     {
-        public static object? Parse(string filePath)
+        public static object? Parse(string text)
         {
             var doc = new System.Xml.XmlDocument();
             // A null resolver stops the document from fetching external entities or DTDs while
@@ -71,7 +71,7 @@ namespace Usb.Events
             doc.XmlResolver = null;
             // The argument is loaded as XML text, not opened as a file path, so callers must pass
             // the plist content itself.
-            doc.LoadXml(filePath);
+            doc.LoadXml(text);
             return ParseRoot(doc);
         }
 
